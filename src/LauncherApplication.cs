@@ -4,7 +4,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Text;
 using SuperMap.RealEstate.Launcher_WinForm;
-using SuperMap.Launcher;
 
 namespace SuperMap.RealEstate.Launcher
 {

@@ -70,7 +70,7 @@ namespace SuperMap.RealEstate.Launcher
         {
             if (this.Type.Equals("Install", StringComparison.CurrentCultureIgnoreCase))
             {
-                LaunchHelper.Start(this.FileName, this.Arguments);
+                LaunchHelper.Start(this.FileName, "\"" + this.Arguments + "\"");
             }
             else
             {

@@ -1,4 +1,3 @@
-using SuperMap.Launcher;
 using SuperMap.RealEstate.Launcher_WinForm;
 using System;
 using System.Runtime.InteropServices;

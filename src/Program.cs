@@ -96,6 +96,8 @@ namespace SuperMap.RealEstate.Launcher
         }
         static void Run_Open(LauncherInfo launcherInfo)
         {
+            DeleteUpdateFile();
+
             //释放基础文件
             WriteResouceFile();
 
@@ -115,8 +117,6 @@ namespace SuperMap.RealEstate.Launcher
             {
                 MessageBox.Show(launcherInfo.Type + "暂不支持！");
             }
-
-            DeleteUpdateFile();
         }
 
         static void WriteResouceFile()

@@ -96,6 +96,7 @@ namespace SuperMap.RealEstate.Launcher
         }
         static void Run_Open(LauncherInfo launcherInfo)
         {
+            if (launcherInfo.Error != null) throw launcherInfo.Error;
             DeleteUpdateFile();
 
             //释放基础文件

@@ -103,10 +103,13 @@ namespace SuperMap.RealEstate.Launcher
             System.IO.Stream stream1 = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("SuperMap.RealEstate.Launcher.Resources." + SourceName);
             byte[] b = new byte[stream1.Length];
             stream1.Read(b, 0, b.Length);
+            stream1.Close();
             if (!System.IO.Directory.Exists(BaseDirectory)) System.IO.Directory.CreateDirectory(BaseDirectory);
-            System.IO.FileStream fs = new System.IO.FileStream(BaseDirectory + SourceName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
-            fs.Write(b, 0, b.Length);
-            fs.Close();
+            using (System.IO.FileStream fs = new System.IO.FileStream(BaseDirectory + SourceName, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write))
+            {
+                fs.Write(b, 0, b.Length);
+                fs.Close();
+            }
         }
         /// <summary>
         /// Clean up any resources being used.

@@ -35,8 +35,8 @@ namespace SuperMap.RealEstate.Launcher
             spinfo.WorkingDirectory = System.IO.Path.GetDirectoryName(spinfo.FileName);
 
             spinfo.Arguments = string.Join(" ", Arguments);
-            System.Diagnostics.Process proces1s = new System.Diagnostics.Process();
-            proces1s.StartInfo = spinfo; proces1s.Start();
+            System.Diagnostics.Process process = new System.Diagnostics.Process();
+            process.StartInfo = spinfo; process.Start();
         }
 
         public static String GetMD5HashFromFile(string fileName)

@@ -10,7 +10,7 @@ namespace SuperMap.RealEstate.Launcher
         /// <summary>
         /// 7Z.exe所在的路径,默认为当面bin文件夹下的7z,也可以将7z.exe拷贝到VS 的安装路径下
         /// </summary>
-        public static string SeventZPrcessPath = "Bin";
+        public static string SevenZProcessPath = "Bin";
         /// <summary>
         /// 压缩多个文件
         /// </summary>
@@ -30,7 +30,7 @@ namespace SuperMap.RealEstate.Launcher
                 for (int i = 0; i < fileName.Count; i++)
                 {
                     string arguments = " a " + " \"" + zipFileName + "\" " + "\"" + fileName[i].ToString().Trim() + "\"";
-                    if (SeventZPrcess(arguments) == false)
+                    if (SevenZProcess(arguments) == false)
                     {
                         return false;
                     }
@@ -59,7 +59,7 @@ namespace SuperMap.RealEstate.Launcher
                     File.Delete(zipFileName);
                 }
                 string arguments = " a \"" + zipFileName + "\"  \"" + directoryPath + "*\" -r";
-                result = SeventZPrcess(arguments);
+                result = SevenZProcess(arguments);
             }
             catch
             {
@@ -79,7 +79,7 @@ namespace SuperMap.RealEstate.Launcher
                     System.IO.Directory.CreateDirectory(directoryPath);
                 }
                 string arguments = " x \"" + zipFileName + "\"  -o\"" + directoryPath + "\" -y"; // 是否解压到当前文件夹
-                result = SeventZPrcess(arguments);
+                result = SevenZProcess(arguments);
             }
             catch
             {
@@ -88,15 +88,15 @@ namespace SuperMap.RealEstate.Launcher
             return result;
         }
 
-        public static bool SeventZPrcess(string arguments)
+        public static bool SevenZProcess(string arguments)
         {
             System.Diagnostics.Process p = new System.Diagnostics.Process();
             p.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Normal;
-            if (SeventZPrcessPath.EndsWith("Bin", StringComparison.CurrentCultureIgnoreCase))
+            if (SevenZProcessPath.EndsWith("Bin", StringComparison.CurrentCultureIgnoreCase))
             {
                 p.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Minimized;
             }
-            p.StartInfo.FileName = Path.GetFullPath(Application.StartupPath + "\\" + SeventZPrcessPath) + "\\7z.exe";
+            p.StartInfo.FileName = Path.GetFullPath(Application.StartupPath + "\\" + SevenZProcessPath) + "\\7z.exe";
             p.StartInfo.CreateNoWindow = false;
             p.StartInfo.Arguments = arguments;
             p.Start();

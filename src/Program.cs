@@ -63,7 +63,7 @@ namespace SuperMap.RealEstate.Launcher
         static void Run_Update(LauncherInfo launcherInfo = null)
         {
             String launcherFileName = AppDomain.CurrentDomain.BaseDirectory + "Launcher.exe";
-            int Progress = 10;
+            int RetryCount = 10;
             while (true)
             {
                 try
@@ -72,10 +72,10 @@ namespace SuperMap.RealEstate.Launcher
                 }
                 catch
                 {
-                    if (Progress >= 0)
+                    if (RetryCount >= 0)
                     {
                         System.Threading.Thread.Sleep(1000);
-                        Progress--;
+                        RetryCount--;
                         continue;
                     }
                     if (MessageBox.Show("无法替换文件，请确认程序已关闭！", "启明科技", MessageBoxButtons.RetryCancel, MessageBoxIcon.Warning) == System.Windows.Forms.DialogResult.Retry)

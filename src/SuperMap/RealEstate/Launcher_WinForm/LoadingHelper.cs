@@ -109,8 +109,7 @@ namespace SuperMap.RealEstate.Launcher_WinForm
                 sw.Write(value);
                 sw.Close();
             }
-            IntPtr lParam = (IntPtr)_FileNumber;
-            SendMessage(GethWnd(), hWnd_ProcessText, Default_wParam, lParam);
+            SendMessage(GethWnd(), hWnd_ProcessText, Default_wParam, (IntPtr)_FileNumber);
         }
 
         /// <summary>
@@ -146,10 +145,10 @@ namespace SuperMap.RealEstate.Launcher_WinForm
         {
             try
             {
-                Process PW_processes;
+                Process process;
                 try
                 {
-                    PW_processes = Process.GetProcessById(_ProcessID);
+                    process = Process.GetProcessById(_ProcessID);
                 }
                 catch
                 {
@@ -159,9 +158,9 @@ namespace SuperMap.RealEstate.Launcher_WinForm
                     }
 
                     _ProcessID = Init_hWnd();
-                    PW_processes = Process.GetProcessById(_ProcessID);
+                    process = Process.GetProcessById(_ProcessID);
                 }
-                return PW_processes.MainWindowHandle;
+                return process.MainWindowHandle;
             }
             catch(Exception ex)
             {

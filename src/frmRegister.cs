@@ -32,7 +32,7 @@ namespace SuperMap.RealEstate.Launcher
 			InitializeComponent();
 		}
 
-		private void frmMain_Load(object sender, System.EventArgs e)
+		private void frmRegister_Load(object sender, System.EventArgs e)
 		{
             string _BaseDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
             this.Text += " v" + Application.ProductVersion;
@@ -241,7 +241,7 @@ namespace SuperMap.RealEstate.Launcher
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "安装配置客户端扩展-星河科技";
             this.TopMost = true;
-            this.Load += new System.EventHandler(this.frmMain_Load);
+            this.Load += new System.EventHandler(this.frmRegister_Load);
             this.groupBox2.ResumeLayout(false);
             this.groupBox2.PerformLayout();
             this.ResumeLayout(false);
